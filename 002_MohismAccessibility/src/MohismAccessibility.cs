@@ -63,7 +63,7 @@ namespace MohismAccessibility
             {
                 string text = GetSlotText(_pendingEntity);
                 if (!string.IsNullOrEmpty(text))
-                    ScreenReader.Say(text, queue: true);
+                    ScreenReader.Say(text, interrupt: false);
                 _pendingEntity = null;
             }
         }
@@ -148,7 +148,7 @@ namespace MohismAccessibility
         public static void Postfix(PanelSaveAndLoad __instance)
         {
             if (__instance.textTitle != null && !string.IsNullOrEmpty(__instance.textTitle.text))
-                ScreenReader.Say(__instance.textTitle.text, queue: true);
+                ScreenReader.Say(__instance.textTitle.text, interrupt: false);
         }
     }
 }

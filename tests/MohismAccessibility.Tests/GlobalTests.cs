@@ -76,14 +76,11 @@ namespace MohismAccessibility.Tests
 
             // Enter or a click stops speech in dialogue, and only there.
             Assert.Empty(Press("Return"));
-            Scene("Game");
-            var ui = Make<UIController>();
-            var dialogue = Make<PanelDialogue>();
+            GameScene();
+            Make<PanelDialogue>();
             Assert.Equal(new[] { "Stop" }, Press("", "Return"));
             Assert.Equal(new[] { "Stop" }, Press("Mouse0"));
-            Object.Destroy(ui.gameObject);
-            Object.Destroy(dialogue.gameObject);
-            Scene("MainMenu");
+            Clear("MainMenu");
         }
 
         [Fact]

@@ -1,8 +1,15 @@
 using System;
 using System.Diagnostics;
+using System.Collections.Generic;
 using System.IO;
+using GYAlpha;
+using GYAlpha.Scene;
+using GYAlpha.UI;
+using HarmonyLib;
 using MelonLoader;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -55,11 +62,63 @@ namespace MohismAccessibility.Tests
 
         internal static void Scene(string name) => MelonHost.LoadScene(Mod, name);
 
-        internal static T Make<T>(Transform parent = null, string name = "go") where T : Component, new()
+        private static readonly List<GameObject> _made = new List<GameObject>();
+
+        /// <summary>A new GameObject with a T on it (RectTransform: as its transform), under parent.</summary>
+        internal static T Make<T>(Component parent = null, string name = "go", bool active = true) where T : Component, new()
         {
-            var go = new GameObject(name);
-            go.transform.parent = parent;
-            return go.AddComponent<T>();
+            var go = typeof(T) == typeof(RectTransform) ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+            go.transform.parent = parent?.transform;
+            go.SetActive(active);
+            _made.Add(go);
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+
+        internal static Text Label(Component parent, string text, string name = "text")
+        {
+            var label = Make<Text>(parent, name);
+            label.text = text;
+            return label;
+        }
+
+        /// <summary>Destroys every stand-in object made so far and loads the scene.</summary>
+        internal static void Clear(string scene)
+        {
+            foreach (GameObject go in _made)
+                UnityEngine.Object.Destroy(go);
+            _made.Clear();
+            EventSystem.current = null;
+            Scene(scene);
+            Press("");
+        }
+
+        /// <summary>Calls a game method as the game does, private ones included.</summary>
+        internal static object Call(object target, string method, params object[] args) =>
+            AccessTools.Method(target.GetType(), method).Invoke(target, args);
+
+        internal static void SetField(object target, string field, object value) =>
+            AccessTools.Field(target.GetType(), field).SetValue(target, value);
+
+        internal static T GetField<T>(object target, string field) => (T)AccessTools.Field(target.GetType(), field).GetValue(target);
+
+        /// <summary>The Game scene's controllers, as the game sets them up, with no panel open.</summary>
+        internal static GameScreen GameScene()
+        {
+            Clear("Game");
+            var s = new GameScreen { Game = Make<GameController>(), Pointer = Make<PointerController>(), PanelUI = Make<PanelUI>() };
+            s.Pointer.rectTransformPointer = Make<RectTransform>();
+            s.PanelUI.textSceneName = Label(s.PanelUI, "后院");
+            s.PanelUI.gameObjectMenu = Make<Transform>(s.PanelUI, "menu", false).gameObject;
+            s.PanelUI.rectTransformScene = Make<RectTransform>(s.PanelUI, "scene");
+            s.PanelUI.gameObjectSceneName = Make<Transform>(s.PanelUI, "sceneName").gameObject;
+            s.UI = Make<UIController>();
+            s.UI.gameController = s.Game;
+            s.UI._panelUI = s.PanelUI;
+            s.UI.pointerController = s.Pointer;
+            s.Scene = Make<SceneController>();
+            s.Scene.gameController = s.Game;
+            s.Scene.cameraScene = Make<Camera>();
+            return s;
         }
 
         /// <summary>Runs the host program on a copy of the mod in a new folder (or again in dir), with standard input.</summary>
@@ -88,5 +147,14 @@ namespace MohismAccessibility.Tests
             host.WaitForExit();
             return (output, dir);
         }
+    }
+
+    internal sealed class GameScreen
+    {
+        public GameController Game;
+        public PointerController Pointer;
+        public PanelUI PanelUI;
+        public UIController UI;
+        public SceneController Scene;
     }
 }

@@ -96,8 +96,9 @@ namespace MohismAccessibility.Tests
         internal static object Call(object target, string method, params object[] args) =>
             AccessTools.Method(target.GetType(), method).Invoke(target, args);
 
+        /// <summary>Sets a field of target, or a static one when target is a Type.</summary>
         internal static void SetField(object target, string field, object value) =>
-            AccessTools.Field(target.GetType(), field).SetValue(target, value);
+            AccessTools.Field(target as System.Type ?? target.GetType(), field).SetValue(target is System.Type ? null : target, value);
 
         internal static T GetField<T>(object target, string field) => (T)AccessTools.Field(target.GetType(), field).GetValue(target);
 

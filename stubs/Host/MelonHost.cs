@@ -65,14 +65,12 @@ public static class MelonHost
                 LoadScene(mod, line.Substring(6).Trim());
                 continue;
             }
-            try
-            {
-                Frame(mod, line);
-            }
-            catch (ArgumentException)
+            if (!line.Split('+', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).All(k => Enum.TryParse(k, out KeyCode _)))
             {
                 Console.Error.WriteLine("[Host] unknown key in: " + line);
+                continue;
             }
+            Frame(mod, line);
         }
         mod.OnApplicationQuit();
         return 0;

@@ -45,10 +45,11 @@ public static class MelonHost
     public static void Frame(MelonMod mod, string keys)
     {
         Time.frameCount++;
-        Input.SetFrame(keys.Split('+', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-            .Select(k => Enum.Parse<KeyCode>(k)));
+        Input.SetFrame(KeyNames(keys).Select(k => Enum.Parse<KeyCode>(k)));
         mod.OnUpdate();
     }
+
+    private static string[] KeyNames(string line) => line.Split('+', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
     public static int Main(string[] args)
     {
@@ -65,7 +66,7 @@ public static class MelonHost
                 LoadScene(mod, line.Substring(6).Trim());
                 continue;
             }
-            if (!line.Split('+', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).All(k => Enum.TryParse(k, out KeyCode _)))
+            if (!KeyNames(line).All(k => Enum.TryParse(k, out KeyCode _)))
             {
                 Console.Error.WriteLine("[Host] unknown key in: " + line);
                 continue;

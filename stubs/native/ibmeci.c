@@ -78,7 +78,6 @@ typedef struct
     size_t inputLength;
     int status;
     char outputFile[1024];
-    int device;
     ECICallback callback;
     void *callbackData;
 
@@ -113,6 +112,8 @@ static double now_seconds(void)
     return t.tv_sec + t.tv_nsec / 1e9;
 }
 
+int eciClearInput(void *h);
+
 static void defaults(Engine *e, int dialect)
 {
     static const int params[eciNumParams] = { 0, 1, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 8, 4096, 0, 0 };
@@ -124,12 +125,9 @@ static void defaults(Engine *e, int dialect)
         e->voices[i + 1] = presets[i];
     for (int i = 9; i < VOICE_SLOTS; i++)
         memcpy(e->voices[i].values, presets[0].values, sizeof(presets[0].values));
-    e->inputLength = 0;
-    if (e->input)
-        e->input[0] = 0;
+    eciClearInput(e);
     e->status = 0;
     e->outputFile[0] = 0;
-    e->device = -1;
 }
 
 static int espeak_ready(void)
@@ -485,7 +483,6 @@ int eciSetOutputDevice(void *h, int device)
         e->status |= ECI_DEVICEERROR;
         return 0;
     }
-    e->device = device;
     e->outputFile[0] = 0;
     return 1;
 }

@@ -61,7 +61,7 @@ static const int voiceMax[eciNumVoiceParams] = { 1, 100, 100, 100, 100, 100, 250
 
 /* Dialects with an espeak-ng voice; the others have none, and eciNewEx gives a null handle. */
 static const struct { int dialect; const char *voice; } dialects[] = {
-    { 0x00010000, "en-us" }, { 0x00010001, "en-gb" }, { 0x00020000, "es" },
+    { 0x00010000, "en-us" }, { 0x00010001, "en" }, { 0x00020000, "es" },
     { 0x00020001, "es-419" }, { 0x00030000, "fr" }, { 0x00040000, "de" }, { 0x00050000, "it" },
     { 0x00060000, "cmn" }, { 0x00060100, "cmn-latn-pinyin" }, { 0x00060800, "cmn" },
     { 0x00070000, "pt-br" }, { 0x00080000, "ja" }, { 0x00080800, "ja" }, { 0x00090000, "fi" },
@@ -95,6 +95,8 @@ typedef struct
 } Engine;
 
 static pthread_mutex_t espeakLock = PTHREAD_MUTEX_INITIALIZER;
+/* espeak-ng's one-time start-up has a lock of its own: espeakLock is held through a whole speech. */
+static pthread_mutex_t startLock = PTHREAD_MUTEX_INITIALIZER;
 static int espeakRate = 0;
 
 static const char *dialect_voice(int dialect)
@@ -132,11 +134,11 @@ static void defaults(Engine *e, int dialect)
 
 static int espeak_ready(void)
 {
-    pthread_mutex_lock(&espeakLock);
+    pthread_mutex_lock(&startLock);
     if (espeakRate == 0)
         espeakRate = espeak_Initialize(AUDIO_OUTPUT_SYNCHRONOUS, 100, NULL,
                                        espeakINITIALIZE_PHONEME_EVENTS | espeakINITIALIZE_DONT_EXIT);
-    pthread_mutex_unlock(&espeakLock);
+    pthread_mutex_unlock(&startLock);
     return espeakRate > 0;
 }
 

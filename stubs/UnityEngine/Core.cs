@@ -2,7 +2,9 @@
 // classes. The host sets Time.frameCount and Input for each frame.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -92,10 +94,15 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Kept in memory for the session.</summary>
+    /// <summary>Kept across starts, as Unity keeps them: read from one plain file in the working folder at first use, written there by Save.</summary>
     public static class PlayerPrefs
     {
-        private static readonly Dictionary<string, string> _strings = new Dictionary<string, string>();
+        private const string FileName = "PlayerPrefs.json";
+        private static Dictionary<string, string> _stored;
+
+        private static Dictionary<string, string> _strings => _stored ??= File.Exists(FileName)
+            ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FileName))
+            : new Dictionary<string, string>();
 
         public static string GetString(string key, string defaultValue = "") => _strings.TryGetValue(key, out var v) ? v : defaultValue;
 
@@ -103,9 +110,7 @@ namespace UnityEngine
 
         public static bool HasKey(string key) => _strings.ContainsKey(key);
 
-        public static void Save()
-        {
-        }
+        public static void Save() => File.WriteAllText(FileName, JsonSerializer.Serialize(_strings));
     }
 
     public static class Application

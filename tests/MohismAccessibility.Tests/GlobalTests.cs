@@ -124,6 +124,12 @@ namespace MohismAccessibility.Tests
             Scene("MainMenu");
             Assert.Equal(new[] { "Speak 0 语言已切换为中文" }, Press("L"));
             Assert.Contains("\"language\": \"SimplifiedChinese\"", Config);
+
+            // The language is kept across a restart: the next start's scene load keeps English.
+            var (_, dir) = RunHost("y\nL\n", withSetupTool: false);
+            var (output, _) = RunHost("F1\n", withSetupTool: false, dir);
+            Assert.Contains("[SpeechHelper] Speak 0 Keys: F1 Help", output);
+            Assert.Contains("\"language\": \"English\"", File.ReadAllText(Path.Combine(dir, "accessibility_config.json")));
         }
 
         [Fact]

@@ -29,6 +29,9 @@ namespace MohismAccessibility.Tests
 
         internal static string ModDir => AppContext.BaseDirectory;
 
+        /// <summary>Unity's PlayerPrefs, kept in the working folder: the tests' and the host's (its own folder) alike.</summary>
+        private static string PrefsFile => Path.Combine(ModDir, "PlayerPrefs.json");
+
         internal static MelonMod Mod
         {
             get
@@ -36,6 +39,7 @@ namespace MohismAccessibility.Tests
                 if (_mod == null)
                 {
                     File.WriteAllText(Path.Combine(ModDir, "accessibility_config.json"), "{\"speech_enabled\": true, \"first_run\": false}");
+                    File.Delete(PrefsFile);
                     LoadSpoken = Spoken(() => _mod = MelonHost.Load(Path.Combine(ModDir, "MohismAccessibility.dll")));
                 }
                 return _mod;
@@ -125,6 +129,9 @@ namespace MohismAccessibility.Tests
         /// <summary>Runs the host program on a copy of the mod in a new folder (or again in dir), with standard input.</summary>
         internal static (string Output, string Dir) RunHost(string input, bool withSetupTool, string dir = null)
         {
+            // A new folder is a new install: the host starts with no PlayerPrefs.
+            if (dir == null)
+                File.Delete(PrefsFile);
             dir ??= Directory.CreateTempSubdirectory("mod").FullName;
             File.Copy(Path.Combine(ModDir, "MohismAccessibility.dll"), Path.Combine(dir, "MohismAccessibility.dll"), true);
             if (withSetupTool)

@@ -131,8 +131,10 @@ namespace MohismAccessibility.Tests
         {
             // A new folder is a new install: the host starts with no PlayerPrefs.
             if (dir == null)
+            {
                 File.Delete(PrefsFile);
-            dir ??= Directory.CreateTempSubdirectory("mod").FullName;
+                dir = Directory.CreateTempSubdirectory("mod").FullName;
+            }
             File.Copy(Path.Combine(ModDir, "MohismAccessibility.dll"), Path.Combine(dir, "MohismAccessibility.dll"), true);
             if (withSetupTool)
             {

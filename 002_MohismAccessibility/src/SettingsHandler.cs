@@ -179,10 +179,10 @@ namespace MohismAccessibility
 
         private float GetSliderPercent(Slider slider)
         {
-            // Guards against dividing by zero; a max of 0 or below always reads as 0%. A minValue
-            // other than 0 is not subtracted, so for min 10, max 20, value 15 this gives 75%.
-            if (slider.maxValue <= 0f) return 0f;
-            return slider.value / slider.maxValue * 100f;
+            // Guards against dividing by zero; a range of 0 or below always reads as 0%. The
+            // percentage counts from minValue, so for min 10, max 20, value 15 this gives 50%.
+            if (slider.maxValue - slider.minValue <= 0f) return 0f;
+            return (slider.value - slider.minValue) / (slider.maxValue - slider.minValue) * 100f;
         }
 
         /// <summary>

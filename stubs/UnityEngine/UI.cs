@@ -15,6 +15,7 @@ namespace UnityEngine.UI
     public class Slider : MonoBehaviour
     {
         public float value { get; set; }
+        public float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
     }
 

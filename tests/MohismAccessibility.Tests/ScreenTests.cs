@@ -120,6 +120,16 @@ namespace MohismAccessibility.Tests
             Assert.Empty(Press(""));
             slider.value = 0.8f;
             Assert.Equal(new[] { "Speak 0 80%" }, Press("", ""));
+
+            // The percentage counts from the slider's minimum, which may lie below zero.
+            var balance = Make<Slider>(group, "balance");
+            Label(balance, "平衡");
+            balance.minValue = -1f;
+            balance.value = -0.5f;
+            EventSystem.current.currentSelectedGameObject = balance.gameObject;
+            Assert.Equal(new[] { "Speak 1 音频 平衡: 25%" }, Press(""));
+            balance.value = 0.5f;
+            Assert.Equal(new[] { "Speak 0 75%" }, Press("", ""));
         }
 
         [Fact]

@@ -202,8 +202,10 @@ namespace MohismAccessibility
             // Any current value other than "English" toggles to English.
             var newLang = (current == "English") ? "SimplifiedChinese" : "English";
 
-            // Update Tools (main game setting getter)
+            // Update Tools (main game setting getter), and the startup language that stands in
+            // for it until the game settings take over
             Tools.settingsLanguage = newLang;
+            _startupLang = newLang;
 
             // Update LeanLocalization (affects prefabs with LeanLocalizedText)
             try { LeanLocalization.SetCurrentLanguageAll(newLang); }

@@ -65,7 +65,8 @@ namespace MohismAccessibility
             }
             _wasNewGamePanelActive = active;
 
-            // The difficulty dialog is tracked only while the panel is active.
+            // The difficulty dialog is tracked only while the panel is active; a closed panel
+            // clears it, so a dialog still showing when the panel reopens is read again.
             if (active && panel.gameObjectDialogueBoxDifficulty != null)
             {
                 var diffActive = panel.gameObjectDialogueBoxDifficulty.activeSelf;
@@ -76,6 +77,10 @@ namespace MohismAccessibility
                         ScreenReader.Say(diffText, interrupt: true);
                 }
                 _wasDifficultyActive = diffActive;
+            }
+            else if (!active)
+            {
+                _wasDifficultyActive = false;
             }
         }
 

@@ -738,8 +738,9 @@ namespace MohismAccessibility
                 return;
             }
             // When the scene-name view is showing, the panel is switched over to the map view. The
-            // same toggle is used in reverse when closing.
-            if (panelUI.gameObjectSceneName.activeSelf)
+            // same toggle is used in reverse when closing, or at once when there is no destination.
+            bool switchedToMap = panelUI.gameObjectSceneName.activeSelf;
+            if (switchedToMap)
             {
                 panelUI.OnSceneOrButtonShowOrHideClick();
             }
@@ -753,6 +754,8 @@ namespace MohismAccessibility
             {
                 ScreenReader.Say(Loc.Get("map_no_destinations"), false);
                 // With no destinations the map is not kept open, so the point keys keep working.
+                if (switchedToMap)
+                    panelUI.OnSceneOrButtonShowOrHideClick();
                 _isMapOpen = false;
                 return;
             }

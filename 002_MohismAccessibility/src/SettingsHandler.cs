@@ -181,8 +181,9 @@ namespace MohismAccessibility
         {
             // Guards against dividing by zero; a range of 0 or below always reads as 0%. The
             // percentage counts from minValue, so for min 10, max 20, value 15 this gives 50%.
-            if (slider.maxValue - slider.minValue <= 0f) return 0f;
-            return (slider.value - slider.minValue) / (slider.maxValue - slider.minValue) * 100f;
+            float range = slider.maxValue - slider.minValue;
+            if (range <= 0f) return 0f;
+            return (slider.value - slider.minValue) / range * 100f;
         }
 
         /// <summary>

@@ -106,12 +106,12 @@ namespace MohismAccessibility
                 return;
             }
 
-            var eventChainController = UnityEngine.Object.FindObjectOfType<PanelEventChain>();
-            if (eventChainController != null && eventChainController.gameObject.activeSelf)
+            var panelEventChain = UnityEngine.Object.FindObjectOfType<PanelEventChain>();
+            if (panelEventChain != null && panelEventChain.gameObject.activeSelf)
             {
                 // Stored before the state change so code reacting to EventChain finds the panel;
                 // it is not cleared when the panel closes.
-                ActiveEventChainPanel = eventChainController;
+                ActiveEventChainPanel = panelEventChain;
                 SetState(GameState.EventChain);
                 return;
             }

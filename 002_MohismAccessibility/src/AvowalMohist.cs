@@ -160,9 +160,9 @@ namespace MohismAccessibility
                 // The file is read with a pattern rather than a JSON parser: only "key": "value"
                 // pairs whose key and value contain no double quote are taken, and escapes such as
                 // \" or \n are not decoded. Later duplicates overwrite earlier ones.
-                var regex = System.Text.RegularExpressions.Regex.Matches(json,
+                var matches = System.Text.RegularExpressions.Regex.Matches(json,
                     "\"([^\"]+)\"\\s*:\\s*\"([^\"]*)\"");
-                foreach (System.Text.RegularExpressions.Match m in regex)
+                foreach (System.Text.RegularExpressions.Match m in matches)
                     _speakerNames[m.Groups[1].Value] = m.Groups[2].Value;
                 MelonLogger.Msg(string.Format("Loaded {0} character names from JSON", _speakerNames.Count));
             }
@@ -228,9 +228,9 @@ namespace MohismAccessibility
             try
             {
                 var json = System.IO.File.ReadAllText(_vdJsonPath);
-                var regex = System.Text.RegularExpressions.Regex.Matches(json,
+                var matches = System.Text.RegularExpressions.Regex.Matches(json,
                     "\"([^\"]+)\"\\s*:\\s*\"([^\"]*)\"");
-                foreach (System.Text.RegularExpressions.Match m in regex)
+                foreach (System.Text.RegularExpressions.Match m in matches)
                     _visualDescriptions[m.Groups[1].Value] = m.Groups[2].Value;
                 MelonLogger.Msg(string.Format("Loaded {0} visual descriptions from JSON", _visualDescriptions.Count));
             }
@@ -599,10 +599,10 @@ namespace MohismAccessibility
             InspectChildren(prefab.transform, sb, "  ");
 
             // Unity text components
-            foreach (var tmpro in prefab.GetComponentsInChildren<Text>(true))
+            foreach (var uiText in prefab.GetComponentsInChildren<Text>(true))
             {
-                sb.AppendLine($"  TEXT: \"{tmpro.text}\" (on {tmpro.gameObject.name})");
-                MelonLogger.Msg($"[DPDumper]   TEXT on '{tmpro.gameObject.name}': \"{tmpro.text}\"");
+                sb.AppendLine($"  TEXT: \"{uiText.text}\" (on {uiText.gameObject.name})");
+                MelonLogger.Msg($"[DPDumper]   TEXT on '{uiText.gameObject.name}': \"{uiText.text}\"");
             }
             foreach (var tmp in prefab.GetComponentsInChildren<TextMeshProUGUI>(true))
             {

@@ -102,8 +102,8 @@ namespace MohismAccessibility
                     }
                 }
                 // Log extra active Text components not already captured from gameObjectLoading
-                var exitTexts = _controller.GetComponentsInChildren<Text>(true);
-                foreach (var t in exitTexts)
+                var controllerTexts = _controller.GetComponentsInChildren<Text>(true);
+                foreach (var t in controllerTexts)
                 {
                     if (t == null || string.IsNullOrEmpty(t.text)) continue;
                     if (!t.gameObject.activeInHierarchy) continue;

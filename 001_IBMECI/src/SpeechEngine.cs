@@ -102,7 +102,7 @@ namespace IBM.ECI
         {
             // The handle is tested too, because _disposed is set only when a handle existed.
             if (_disposed || _hEngine == IntPtr.Zero)
-                throw new ObjectDisposedException($"{nameof(SpeechEngine)}");
+                throw new ObjectDisposedException(nameof(SpeechEngine));
         }
 
         /// <summary>

@@ -622,8 +622,8 @@ namespace MohismAccessibility
             // The on-screen pointer is laid out on a 1920x1080 reference canvas. At 2560 wide with
             // width scaling, the factor is 1.333, so a screen x of 1280 becomes 960.
             float resScale = GYAlpha.Tools.resolutionScaleByWidth
-                ? (float)Screen.width / 1920f
-                : (float)Screen.height / 1080f;
+                ? Screen.width / 1920f
+                : Screen.height / 1080f;
             uiController.pointerController.rectTransformPointer.anchoredPosition = new Vector2(screenPos.x, screenPos.y) / resScale;
 
             DebugLogger.Log(LogCategory.Handler, "Scene", $"Moved pointer to ({screenX}, {screenY}) for point '{point.GetName()}'");

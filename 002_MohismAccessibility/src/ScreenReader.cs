@@ -61,7 +61,7 @@ namespace MohismAccessibility
             }
             catch (System.DllNotFoundException)
             {
-                MelonLogger.Error($"SpeechHelper.dll not found! Place it in the game root folder.");
+                MelonLogger.Error("SpeechHelper.dll not found! Place it in the game root folder.");
                 _available = false;
             }
             catch (System.Exception ex)

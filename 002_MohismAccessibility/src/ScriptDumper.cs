@@ -626,7 +626,7 @@ namespace MohismAccessibility
                 sb.AppendLine($"    \"name\": {Esc(c.name)},");
                 sb.AppendLine($"    \"name_English\": {Esc(c.name_English)},");
                 sb.AppendLine($"    \"name_TraditionalChinese\": {Esc(c.name_TraditionalChinese)},");
-                sb.AppendLine($"    \"chapters\": [");
+                sb.AppendLine("    \"chapters\": [");
                 for (int i = 0; i < c.chapterList.Count; i++)
                 {
                     var ch = c.chapterList[i];
@@ -637,7 +637,7 @@ namespace MohismAccessibility
                         $"\"startID\": {ch.startID}, \"startType\": {Esc(ch.startType.ToString())}, " +
                         $"\"endID\": {ch.endID}, \"endType\": {Esc(ch.endType.ToString())}}}{comma}");
                 }
-                sb.AppendLine($"    ]");
+                sb.AppendLine("    ]");
                 sb.Append("  }");
             }
             sb.AppendLine();
